@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -125,7 +124,6 @@ namespace RoR2
         readonly Dictionary<string, string> strings = new Dictionary<string, string>();
 
         // Starts the strings afresh, so a token set before the load is lost.
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void LoadStrings() => strings.Clear();
 
         public void SetStringByToken(string token, string localizedString) => strings[token] = localizedString;
